@@ -1,7 +1,5 @@
 using System;
-using GUIFramework;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Object = UnityEngine.Object;
 
