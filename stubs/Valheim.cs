@@ -168,11 +168,16 @@ public class Humanoid : MonoBehaviour
         return true;
     }
 
-    /// <summary>On load: every item outside the grid is dropped from the inventory.</summary>
+    /// <summary>On load: every item outside the grid is dropped out of the inventory, into the world.</summary>
     public void DropInvalidItems()
     {
         Inventory inv = GetInventory();
-        inv.m_inventory.RemoveAll(i => i.m_gridPos.x >= inv.GetWidth() || i.m_gridPos.y >= inv.GetHeight());
+        foreach (ItemDrop.ItemData item in inv.m_inventory.ToList())
+        {
+            if (item.m_gridPos.x < inv.GetWidth() && item.m_gridPos.y < inv.GetHeight()) continue;
+            inv.m_inventory.Remove(item);
+            Console.WriteLine("Dropped " + item.m_shared.m_name + " from " + item.m_gridPos);
+        }
         inv.Changed(false, false);
     }
 

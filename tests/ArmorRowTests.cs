@@ -123,13 +123,15 @@ namespace ArmorSlots.Tests
         {
             using (var host = new Host())
             {
-                ItemDrop.ItemData helmet = host.Add(Helmet), wood = host.Add(ItemDrop.ItemData.ItemType.Material);
+                ItemDrop.ItemData helmet = host.Add(Helmet, "$helmet"), wood = host.Add(ItemDrop.ItemData.ItemType.Material, "$wood");
                 host.Player.EquipItem(helmet);
                 wood.m_gridPos = new Vector2i(7, 4);
                 host.Player.DropInvalidItems();
                 Assert.True(host.Inventory.ContainsItem(helmet));
                 Assert.Equal(new Vector2i(0, 4), helmet.m_gridPos);
+                Assert.DoesNotContain("Dropped $helmet", host.Log);
                 Assert.False(host.Inventory.ContainsItem(wood));
+                Assert.Contains("Dropped $wood", host.Log);
             }
         }
 
