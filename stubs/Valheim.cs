@@ -272,20 +272,21 @@ public class InventoryGui : MonoBehaviour
         GameObject go = new GameObject("InventoryElement", typeof(RectTransform), typeof(InventoryElement),
             typeof(UIInputHandler), typeof(UIDragHandler), typeof(UITooltip));
         ((RectTransform)go.transform).sizeDelta = new Vector2(64f, 64f);
+        T Part<T>(string name) where T : Component => NewRect(name, go.transform, typeof(T)).GetComponent<T>();
         InventoryElement e = go.GetComponent<InventoryElement>();
-        e.m_icon = NewRect("icon", go.transform, typeof(Image)).GetComponent<Image>();
-        e.m_equiped = NewRect("equiped", go.transform, typeof(Image)).GetComponent<Image>();
-        e.m_queued = NewRect("queued", go.transform, typeof(Image)).GetComponent<Image>();
-        e.m_noteleport = NewRect("noteleport", go.transform, typeof(Image)).GetComponent<Image>();
-        e.m_food = NewRect("foodicon", go.transform, typeof(Image)).GetComponent<Image>();
-        e.m_dropFocus = NewRect("dropfocus", go.transform, typeof(Image)).GetComponent<Image>();
-        e.m_amount = NewRect("amount", go.transform, typeof(TextMeshProUGUI)).GetComponent<TMP_Text>();
-        e.m_quality = NewRect("quality", go.transform, typeof(TextMeshProUGUI)).GetComponent<TMP_Text>();
+        e.m_icon = Part<Image>("icon");
+        e.m_equiped = Part<Image>("equiped");
+        e.m_queued = Part<Image>("queued");
+        e.m_noteleport = Part<Image>("noteleport");
+        e.m_food = Part<Image>("foodicon");
+        e.m_dropFocus = Part<Image>("dropfocus");
+        e.m_amount = Part<TextMeshProUGUI>("amount");
+        e.m_quality = Part<TextMeshProUGUI>("quality");
         e.m_amount.font = e.m_quality.font = font;
         e.m_selected = NewRect("selected", go.transform).gameObject;
-        e.m_durability = NewRect("durability", go.transform, typeof(GuiBar)).GetComponent<GuiBar>();
+        e.m_durability = Part<GuiBar>("durability");
         e.m_tooltip = go.GetComponent<UITooltip>();
-        NewRect("binding", go.transform, typeof(TextMeshProUGUI)).GetComponent<TMP_Text>().font = font;
+        Part<TextMeshProUGUI>("binding").font = font;
         return go;
     }
 }
