@@ -87,14 +87,14 @@ namespace ArmorSlots
             _root.SetParent(gui.m_player, false);
 
             Image bg = go.AddComponent<Image>();
-            Image src2 = FindBackground(gui.m_player);
-            if (src2 != null)
+            Image srcBg = FindBackground(gui.m_player);
+            if (srcBg != null)
             {
-                bg.sprite = src2.sprite;
-                bg.type = src2.type;
-                bg.color = src2.color;
-                bg.material = src2.material;
-                bg.pixelsPerUnitMultiplier = src2.pixelsPerUnitMultiplier;
+                bg.sprite = srcBg.sprite;
+                bg.type = srcBg.type;
+                bg.color = srcBg.color;
+                bg.material = srcBg.material;
+                bg.pixelsPerUnitMultiplier = srcBg.pixelsPerUnitMultiplier;
             }
             else
             {
@@ -116,10 +116,10 @@ namespace ArmorSlots
 
             for (int s = 0; s < Slots.Length; s++)
             {
-                GameObject go2 = UnityEngine.Object.Instantiate(src.m_elementPrefab, _root);
-                go2.name = "Slot_" + ArmorRow.SlotNames[s];
-                InventoryElement el = go2.GetComponent<InventoryElement>();
-                Transform binding = go2.transform.Find("binding");
+                GameObject slotGo = UnityEngine.Object.Instantiate(src.m_elementPrefab, _root);
+                slotGo.name = "Slot_" + ArmorRow.SlotNames[s];
+                InventoryElement el = slotGo.GetComponent<InventoryElement>();
+                Transform binding = slotGo.transform.Find("binding");
                 if (binding != null) binding.gameObject.SetActive(false);
                 Hide(el.m_amount);
                 Hide(el.m_equiped);
@@ -131,7 +131,7 @@ namespace ArmorSlots
                 el.m_durability.gameObject.SetActive(false);
                 el.m_icon.enabled = false;
 
-                TMP_Text label = NewText("Placeholder", go2.transform, font, 13f, TextAlignmentOptions.Center,
+                TMP_Text label = NewText("Placeholder", slotGo.transform, font, 13f, TextAlignmentOptions.Center,
                     new Color(0.76f, 0.67f, 0.52f, 0.55f));
                 RectTransform lr = label.rectTransform;
                 lr.anchorMin = Vector2.zero;
@@ -141,7 +141,7 @@ namespace ArmorSlots
                 label.text = ArmorRow.SlotNames[s];
 
                 int index = s;
-                UIInputHandler ih = go2.GetComponentInChildren<UIInputHandler>();
+                UIInputHandler ih = slotGo.GetComponentInChildren<UIInputHandler>();
                 if (ih != null)
                 {
                     ih.m_onLeftClick = _ => OnClick(index);
@@ -149,7 +149,7 @@ namespace ArmorSlots
                     ih.m_onLeftDown = null;     // no drag-and-drop out of the panel
                     ih.m_onLeftUp = null;
                 }
-                UIDragHandler dh = go2.GetComponentInChildren<UIDragHandler>();
+                UIDragHandler dh = slotGo.GetComponentInChildren<UIDragHandler>();
                 if (dh != null) dh.enabled = false;
 
                 Slots[s] = new Slot { Index = s, Element = el, Placeholder = label };
