@@ -193,7 +193,6 @@ namespace ArmorSlots
             int rows = (enabled + columns - 1) / columns;
 
             int n = 0;
-            const float pivotX = 0.5f;
             for (int s = 0; s < Slots.Length; s++)
             {
                 bool on = ArmorRow.SlotEnabled(s);
@@ -205,7 +204,7 @@ namespace ArmorSlots
                 // anchored to the top-left corner of the root, corrected for the prefab's pivot
                 RectTransform rt = (RectTransform)Slots[s].Element.transform;
                 rt.anchorMin = rt.anchorMax = new Vector2(0f, 1f);
-                Vector2 pos = new Vector2(Pad + col * space + cell.x * pivotX,
+                Vector2 pos = new Vector2(Pad + col * space + cell.x * 0.5f,
                     -(TitleHeight + Gap + row * space + cell.y * 0.5f));
                 rt.anchoredPosition = pos + Vector2.Scale(rt.pivot - new Vector2(0.5f, 0.5f), cell);
             }

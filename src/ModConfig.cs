@@ -24,10 +24,10 @@ namespace ArmorSlots
             Placement = cfg.Bind("2 - Panel", "Placement", PanelPlacement.Auto,
                 "Where the Equipment panel goes. Auto tries right of the inventory, then left, then below, "
                 + "and uses the first spot that is fully on screen.");
-            Offset = cfg.Bind("2 - Panel", "Offset", new Vector2(0f, 0f),
+            Offset = cfg.Bind("2 - Panel", "Offset", Vector2.zero,
                 "Extra nudge for the panel in pixels (x right, y up).");
             Columns = cfg.Bind("2 - Panel", "Columns", 2,
-                new ConfigDescription("Slots per row in the panel.", new AcceptableValueRange<int>(1, 6)));
+                new ConfigDescription("Slots per row in the panel.", new AcceptableValueRange<int>(1, ArmorRow.SlotCount)));
         }
     }
 }
