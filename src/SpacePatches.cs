@@ -4,7 +4,7 @@ using HarmonyLib;
 namespace ArmorSlots
 {
     // ------------------------------------------------------------------
-    // SPACE - out-of-grid slots are real spots.
+    // Out-of-grid slots are real spots.
     // ------------------------------------------------------------------
     // Borrowed items sit outside m_inventory, which is what the game's
     // "is there room" checks count. These postfixes add the spare box
@@ -58,7 +58,7 @@ namespace ArmorSlots
         }
 
         // ------------------------------------------------------------------
-        // SAVE compatibility.
+        // Save compatibility.
         // ------------------------------------------------------------------
         // The game's save is positional: it writes each slot's (x, y) and
         // stops as soon as it meets a slot outside the grid. Our extra
